@@ -21,12 +21,10 @@ namespace PluginUtil{
                     // assignable to T, so the cast only fails if construction fails.
                     return (T)Activator.CreateInstance(t);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     Logger.Log.LogDebug("Error creating type " + t.ToString());
-                    // Rethrowing with "throw ex" resets the stack trace, so callers see the
-                    // failure as coming from this delegate rather than from the constructor.
-                    throw ex;
+                    throw;
                 }
             };
         }

@@ -30,10 +30,8 @@ namespace PluginUtil
 
             // OrderBy is stable, so plugins with equal order keep their load order, which follows
             // the file listing.
-            fw_order = fw_order.OrderBy(x => x.Item1);
+            fw_order = fw_order.OrderBy(x => x.Item1).ToList();
 
-            // The query is lazy; counting and then looping each rerun Select, so every plugin is
-            // constructed twice and the loop uses the second set.
             int num_plugins = fw_order.Count();
             // With no plugins the default is handed back untouched, so callers always get a
             // factory back.
