@@ -10,12 +10,13 @@ namespace Host
         public static int Main(string[] args)
         {
             var settings = new BytewiseSettingsTemplateImp();
-            for(int i = 2; i < args.Length; ++i){
+            bool usable = args.Length >= 2;
+            for(int i = 2; usable && i < args.Length; ++i){
                 int eq = args[i].IndexOf('=');
-                if(eq < 1){ args = new string[0]; break; }
-                settings.SetString(args[i].Substring(0, eq), args[i].Substring(eq + 1));
+                usable = eq > 0;
+                if(usable){ settings.SetString(args[i].Substring(0, eq), args[i].Substring(eq + 1)); }
             }
-            if(args.Length < 2){
+            if(!usable){
                 Console.Error.WriteLine("Usage: Host.exe PLUGIN_FOLDER TEXT [NAME=VALUE ...]");
                 return 2;
             }
