@@ -22,15 +22,16 @@ namespace PluginUtil
             var fw_order = plugins.Select(x => {
                 string filename = x.Item2;
 
-                // Instantiating every plugin here means a failing constructor aborts the whole
-                // composition.
+                // Instantiating every plugin here; a failing constructor or GetOrder hands back the
+                // default factory below.
                 var inst = x.Item3();
                 return Tuple.Create(inst.GetOrder(), filename, inst);
             });
 
             // OrderBy is stable, so plugins with equal order keep their load order, which follows
             // the file listing.
-            fw_order = fw_order.OrderBy(x => x.Item1).ToList();
+            try{ fw_order = fw_order.OrderBy(x => x.Item1).ToList(); }
+            catch(Exception){ return default_factory; }
 
             int num_plugins = fw_order.Count();
             // With no plugins the default is handed back untouched, so callers always get a

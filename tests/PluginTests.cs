@@ -13,9 +13,11 @@ namespace PluginUtil.Tests
     public class ConcretePlugin : AbstractPlugin { }
 
     public interface IFailingPlugin { }
-    public class FailingPlugin : IFailingPlugin
+    public class FailingPlugin : IFailingPlugin, IGeo360FactoryPlugin<Func<string, string>>
     {
         public FailingPlugin() { throw new InvalidOperationException("broken plug-in"); }
+        public Func<string, string> GetFactory(Func<string, string> fac, BytewiseSettingsTemplateImp settings) { return fac; }
+        public int GetOrder() { return Util.DEFAULT; }
     }
 
     public delegate string Composed(string text);
@@ -111,10 +113,12 @@ namespace PluginUtil.Tests
         }
 
         [Fact]
-        public void ComposeFactory_without_plugins_returns_the_default()
+        public void ComposeFactory_returns_the_default_without_plugins_or_when_one_fails()
         {
             Composed fac = s => s;
             Assert.Same(fac, Geo360LoadFactoryPlugin.ComposeFactory(fac, Settings("T"), Folder(false)));
+            Func<string, string> fallback = s => s;
+            Assert.Same(fallback, Geo360LoadFactoryPlugin.ComposeFactory(fallback, Settings("T"), Folder(true)));
         }
 
         [Fact]
