@@ -68,13 +68,16 @@ namespace PluginUtil{
             {
                 try{
                     if(asm.Item1 != null){
-                        // GetTypes throws if any type cannot be loaded, which drops every plugin
-                        // in that assembly, not just the broken type.
-                        foreach (Type type in asm.Item1.GetTypes())
+                        // GetTypes throws if any type cannot be loaded; the types that did load
+                        // are still searched, and the broken ones are left null.
+                        Type[] types;
+                        try{ types = asm.Item1.GetTypes(); }
+                        catch(ReflectionTypeLoadException e){ types = e.Types; }
+                        foreach (Type type in types)
                         {
                             // Only concrete types can be instantiated; interfaces and abstract
                             // classes that satisfy T are skipped.
-                            if (!type.IsInterface && !type.IsAbstract)
+                            if (type != null && !type.IsInterface && !type.IsAbstract)
                             {
                                 if (objType.IsAssignableFrom(type))
                                 {
