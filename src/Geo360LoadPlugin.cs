@@ -90,13 +90,13 @@ namespace PluginUtil
         }
     }
 
-    public interface IGeo360FactoryPluginCreator<Type>{
-        Type CreatePlugin(BytewiseSettingsTemplateImp settings);
+    public interface IGeo360FactoryPluginCreator<Factory>{
+        Factory CreatePlugin(BytewiseSettingsTemplateImp settings);
     }
 
-    public interface IGeo360FactoryPlugin<Type>
+    public interface IGeo360FactoryPlugin<Factory>
     {
-        Type GetFactory(Type fac, BytewiseSettingsTemplateImp settings);
+        Factory GetFactory(Factory fac, BytewiseSettingsTemplateImp settings);
         int GetOrder();
     }
 }
