@@ -12,7 +12,7 @@ namespace PluginUtil
     {
 
         // load the plugins into a factory of a given type
-        //  default_fac- the factory to run in the case of any issue
+        //  default_factory - the factory to run in the case of any issue
         //  settings - assuming they are desired, these settings are handed into ComposeFactory >ComposeFactory (run it is guarenteed to be callable)
         //  path - path to the plugins
         public static Factory ComposeFactory<Factory>(Factory default_factory,BytewiseSettingsTemplateImp settings, string path) where Factory : class{
